@@ -39,6 +39,8 @@ namespace Win7LogonBackgroundChanger
         private bool pauseEllipseAnim = false;
         private double soundVolume = 0.8;
         private noparam msgboxButtonYesCallback = null;
+        // The card's turn; its x:Name inside Viewport3D.Resources makes no field.
+        private Storyboard sb;
 
         public static MainWindow instance;
         public bool fullscreen = false;
@@ -49,6 +51,7 @@ namespace Win7LogonBackgroundChanger
             // setup already finds this window.
             instance = this;
             InitializeComponent(); 
+            sb = vp.Resources["sb"] as Storyboard;
             btnChooseFolder.Content = Util.getText("chooseFolder");
             btnApply.Content = Util.getText("apply");
             btnOptions.Content = Util.getText("options");
