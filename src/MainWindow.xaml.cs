@@ -499,8 +499,9 @@ namespace Win7LogonBackgroundChanger
             //restaure le wp par défaut
             string tPath = Environment.GetFolderPath(System.Environment.SpecialFolder.System) + "\\oobe\\info\\backgrounds\\";
             // Every resolution file and backgroundDefault.jpg are cut to zero length rather than
-            // deleted. File.Open with Truncate throws when a file is missing or not writable. The
-            // caller turns that into a permission request.
+            // deleted. A missing file already leaves the default in place and is skipped. File.Open
+            // with Truncate throws when a file is not writable. The caller turns that into a
+            // permission request.
             for (int i = 0; i < ImagesCreation.imgResolutions.GetLength(0); i++)
             {
                 int width = ImagesCreation.imgResolutions[i, 0];
@@ -512,6 +513,8 @@ namespace Win7LogonBackgroundChanger
 
         private void truncateFile(string path)
         {
+            if (!File.Exists(path))
+                return;
             FileStream fs = File.Open(path, FileMode.Truncate, FileAccess.ReadWrite);
             fs.Close();
         }
@@ -690,6 +693,8 @@ namespace Win7LogonBackgroundChanger
             }
             transitionComplete = false;
             //change le wallpaper principale après X ms
+            // Removed first so the handler is attached once, not once per selection.
+            sb.Completed -= new EventHandler(sb_Completed);
             sb.Completed += new EventHandler(sb_Completed);
             sb.Begin();
         }
@@ -777,6 +782,7 @@ namespace Win7LogonBackgroundChanger
 
             //anime l'ouverture
             pnl.Visibility = System.Windows.Visibility.Visible;
+            (pnl.Resources["sbPnl"] as Storyboard).Completed -= new EventHandler(openPanel_Completed);
             (pnl.Resources["sbPnl"] as Storyboard).Completed += new EventHandler(openPanel_Completed);
             (pnl.Resources["sbPnl"] as Storyboard).Begin();
         }
@@ -790,6 +796,7 @@ namespace Win7LogonBackgroundChanger
 
         private void closePanel()
         {
+            (pnl.Resources["sbPnlOut"] as Storyboard).Completed -= new EventHandler(closePanel_Completed);
             (pnl.Resources["sbPnlOut"] as Storyboard).Completed += new EventHandler(closePanel_Completed);
             (pnl.Resources["sbPnlOut"] as Storyboard).Begin();
         }
