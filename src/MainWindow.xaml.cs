@@ -285,8 +285,7 @@ namespace Win7LogonBackgroundChanger
                 //bouton retour dossier parent
                 if (!recursive && path != System.IO.Path.GetPathRoot(path))
                 {
-                    string parentPath = path.TrimEnd('\\');
-                    parentPath = di.Parent.FullName;
+                    string parentPath = di.Parent.FullName;
 
                     Thumbnail t = new Thumbnail(null, imgLoader);
                     t.Bmp = new BitmapImage(new Uri("pack://application:,,,/Win7LogonBackgroundChanger;component/folderup.png"));
@@ -481,7 +480,7 @@ namespace Win7LogonBackgroundChanger
                
                 return true;
             }
-            catch (Exception e2)
+            catch (Exception)
             {
                 showMessage(Util.getText("error"), Util.getText("operationCanceled"), "");
             }
@@ -546,7 +545,7 @@ namespace Win7LogonBackgroundChanger
                         showMessage(Util.getText("information"), Util.getText("defaultWpRestored"));
                         isBusy = false;
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
                         askForWritePermission();
                     }
@@ -884,8 +883,8 @@ namespace Win7LogonBackgroundChanger
             vbPnl.Child = panel;
             (panel.FindName("msgboxTitle") as TextBlock).Text = title;
             (panel.FindName("msgboxTxt") as TextBlock).Text = txt;
-            (panel.FindName("btnMsgbox1") as Button).Content = Util.getText("no"); ;
-            (panel.FindName("btnMsgbox2") as Button).Content = Util.getText("yes"); ;
+            (panel.FindName("btnMsgbox1") as Button).Content = Util.getText("no");
+            (panel.FindName("btnMsgbox2") as Button).Content = Util.getText("yes");
             (panel.FindName("btnMsgbox1") as Button).Visibility = System.Windows.Visibility.Visible;
             (panel.FindName("btnMsgbox2") as Button).Visibility = System.Windows.Visibility.Visible;
             (panel.FindName("btnProblem") as Button).Visibility = System.Windows.Visibility.Collapsed;
