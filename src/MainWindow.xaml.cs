@@ -1035,10 +1035,10 @@ namespace Win7LogonBackgroundChanger
         public override void OnApplyTemplate()
         {
             IntPtr wih = (new WindowInteropHelper(this)).Handle;
-            HwndSource f = HwndSource.FromHwnd(wih);
+            HwndSource source = HwndSource.FromHwnd(wih);
 
             // Interop.WindowProc receives this window's messages from here on.
-            f.AddHook(new HwndSourceHook(Interop.WindowProc));
+            source.AddHook(new HwndSourceHook(Interop.WindowProc));
             base.OnApplyTemplate();
         }
 

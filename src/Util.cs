@@ -103,10 +103,10 @@ namespace Win7LogonBackgroundChanger
 
             RegistryKey local = Registry.LocalMachine;
             RegistryKey key = local.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Authentication\LogonUI\", RegistryKeyPermissionCheck.ReadSubTree, RegistryRights.QueryValues);
-            int? oemBg = (int?)key.GetValue("ButtonSet");
-            if (oemBg != null)
+            int? buttonSet = (int?)key.GetValue("ButtonSet");
+            if (buttonSet != null)
             {
-                level = (int)oemBg;
+                level = (int)buttonSet;
             }
 
             return level;
